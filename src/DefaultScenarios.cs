@@ -89,7 +89,7 @@ public static class DefaultScenarios
         var scene = d.Environments.First(w => w.Id == "sunny-calm").ToCombatScene();
         // The wind is set after ToCombatScene, so only this scenario's copy is changed and the
         // shared default data stays the same.
-        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.West;
+        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.W;
         s.SaveScene(sc.Id, scene);
         s.SaveScenarioDrone(sc.Id, d.Drones.First(p => p.Id == "shahed").ToScenarioDrone("default"));
         s.SaveRoute(sc.Id, "default",
@@ -121,7 +121,7 @@ public static class DefaultScenarios
     {
         var sc = s.CreateScenario("[Demo] 空基拦截-东风5ms", "");
         var scene = d.Environments.First(w => w.Id == "sunny-calm").ToCombatScene();
-        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.East;
+        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.E;
         s.SaveScene(sc.Id, scene);
         s.SaveScenarioDrone(sc.Id, d.Drones.First(p => p.Id == "shahed").ToScenarioDrone("default"));
         s.SaveRoute(sc.Id, "default",
@@ -140,7 +140,7 @@ public static class DefaultScenarios
     {
         var sc = s.CreateScenario("[Demo] 3架空基编队拦截", "");
         var scene = d.Environments.First(w => w.Id == "sunny-calm").ToCombatScene();
-        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.East;
+        scene.WindSpeed = 5d; scene.WindDirection = (int)WindDirection.E;
         s.SaveScene(sc.Id, scene);
         var drone = d.Drones.First(p => p.Id == "shahed").ToScenarioDrone("default");
         // The quantity is changed on the converted drone before it is saved, so the three drones

@@ -1,6 +1,6 @@
 using CounterDrone.Core.Models;
 
-namespace CounterDrone.Core;
+namespace CounterDrone.Core.Legacy;
 
 /// <summary>
 /// Template copied into a RoutePlan; the counts default to 1 so an unset template still yields a

@@ -1,7 +1,7 @@
 using CounterDrone.Core.Models;
 using SQLite;
 
-namespace CounterDrone.Core;
+namespace CounterDrone.Core.Legacy;
 
 [Table("SensorSpec")]
 public class SensorSpec

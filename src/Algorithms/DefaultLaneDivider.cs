@@ -9,7 +9,7 @@ namespace CounterDrone.Core.Algorithms;
 /// </summary>
 public class DefaultLaneDivider : ILaneDivider
 {
-    public (int LaneCount, float LaneSpacing) Divide(DroneWave wave, float cloudRadius)
+    public (int laneCount, float spacing) Divide(DroneWave wave, float cloudRadius)
     {
         // A missing route or a single drone is always treated as one lane with no spacing.
         if (wave.Route == null || wave.Quantity <= 1)
@@ -17,7 +17,7 @@ public class DefaultLaneDivider : ILaneDivider
             return (1, 0);
         }
 
-        if (wave.Route.FormationMode != (int)FormationType.Formation)
+        if (wave.Route.FormationMode != (int)FormationMode.Formation)
         {
             // 非编队飞行 → 独立车道
             return (1, 0);

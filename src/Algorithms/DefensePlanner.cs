@@ -422,7 +422,9 @@ public class DefensePlanner : IDefensePlanner
 
         var (bx, by, bz) = RouteGeometry.PositionAt(waypoints, arc);
 
-        var cx = bx, cy = by, cz = bz;
+        var cx = bx;
+        var cy = by;
+        var cz = bz;
         if (lateralAxis == 0) cx += lateralShift;
         else if (lateralAxis == 1) cy += lateralShift;
         else cz += lateralShift;

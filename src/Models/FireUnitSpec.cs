@@ -43,13 +43,13 @@ public class FireUnitSpec
 
     /// <summary>
     /// MunitionCount is channels × units. For example, 2 guns × 4 channels × 3 units gives 24.
-    /// EquipmentRole is always Launch.
+    /// EquipmentRole is always LaunchPlatform.
     /// </summary>
     public ScenarioUnit ToScenarioUnit(AerosolType ammoType, int quantity, double posX, double posY, double posZ) =>
           new ScenarioUnit
           {
               LaunchPlatformSpecId = Id,
-              EquipmentRole = (int)EquipmentRole.Launch,
+              EquipmentRole = (int)EquipmentRole.LaunchPlatform,
               Quantity = quantity,
               PositionX = posX, PositionY = posY, PositionZ = posZ,
               AerosolType = (int)ammoType,

@@ -37,7 +37,7 @@ public class LaunchPlatformSpec
         new ScenarioUnit
         {
             LaunchPlatformSpecId = Id,
-            EquipmentRole = (int)EquipmentRole.Launch,
+            EquipmentRole = (int)EquipmentRole.LaunchPlatform,
             Quantity = quantity,
             PositionX = posX, PositionY = posY, PositionZ = posZ,
             AerosolType = (int)ammoType,

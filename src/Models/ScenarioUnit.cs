@@ -17,7 +17,7 @@ public class ScenarioUnit
     public string SensorSpecId { get; set; } = string.Empty;          // 关联 SensorSpec.Id
     public string Description { get; set; } = string.Empty;
     /// <summary>
-    /// Defaults to 1. The ToScenarioUnit helpers set the role explicitly as Launch or Sensor.
+    /// Defaults to 1. The ToScenarioUnit helpers set the role explicitly as LaunchPlatform or Detection.
     /// </summary>
     public int EquipmentRole { get; set; } = 1;                       // EquipmentRole 枚举
     public int Quantity { get; set; } = 1;

@@ -28,7 +28,7 @@ public class SensorSpec
         new ScenarioUnit
         {
             SensorSpecId = Id,
-            EquipmentRole = (int)EquipmentRole.Sensor,
+            EquipmentRole = (int)EquipmentRole.Detection,
             Quantity = 1,
             PositionX = posX, PositionY = posY, PositionZ = posZ
         };

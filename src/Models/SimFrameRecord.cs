@@ -21,7 +21,7 @@ public class SimFrameRecord
     /// <summary>
     /// These codes are separate from ModelInfo.EntityType.
     /// </summary>
-    public int EntityType { get; set; }  // 0=Drone, 1=Cargo, 2=Cloud
+    public int EntityType { get; set; }  // EntityType 枚举
     public string EntityId { get; set; } = string.Empty;
     public double PosX { get; set; }
     public double PosY { get; set; }

@@ -36,16 +36,16 @@ namespace CounterDrone.Core.Services
             {
                 new()
                 {
-                    Label = "气溶胶类型", Value = TranslateAerosol(config.Cloud.AerosolType)
+                    Label = "气溶胶类型", Value = TranslateAerosol((AerosolType)config.Cloud.AerosolType)
                 },
                 new() { Label = "抛撒高度", Value = $"{config.Cloud.DisperseHeight:F0} m" },
                 new()
                 {
-                    Label = "触发模式", Value = TranslateTrigger(config.Cloud.TriggerMode)
+                    Label = "触发模式", Value = TranslateTrigger((TriggerMode)config.Cloud.TriggerMode)
                 },
                 new()
                 {
-                    Label = "释放方式", Value = TranslateRelease(config.Cloud.ReleaseMode)
+                    Label = "释放方式", Value = TranslateRelease((ReleaseMode)config.Cloud.ReleaseMode)
                 },
                 new() { Label = "扩散方向", Value = $"{config.Cloud.SpreadAngle:F0}°" },
                 new() { Label = "初始规模", Value = $"{config.Cloud.InitialScale:F0} m³" },
@@ -73,7 +73,7 @@ namespace CounterDrone.Core.Services
                     new() { Label = "任务名称", Value = config.Info.Name },
                     new() { Label = "任务编号", Value = config.Info.ScenarioNumber },
                     new() { Label = "仿真耗时", Value = $"{simulationDuration:F1} 秒" },
-                    new() { Label = "气溶胶类型", Value = TranslateAerosol(config.Cloud.AerosolType) },
+                    new() { Label = "气溶胶类型", Value = TranslateAerosol((AerosolType)config.Cloud.AerosolType) },
                 },
                 Sections =
                 {
@@ -120,13 +120,13 @@ namespace CounterDrone.Core.Services
                             {
                                 Items = new List<MetaItem>
                                 {
-                                    new() { Label = "场景类型", Value = TranslateScene(scene.SceneType) },
+                                    new() { Label = "场景类型", Value = TranslateScene((SceneType)scene.SceneType) },
                                     new() { Label = "时间段", Value = scene.TimeOfDay },
-                                    new() { Label = "天气", Value = TranslateWeather(scene.WeatherType) },
+                                    new() { Label = "天气", Value = TranslateWeather((WeatherType)scene.WeatherType) },
                                     new() { Label = "风速", Value = $"{scene.WindSpeed:F1} m/s" },
                                     new()
                                     {
-                                        Label = "风向", Value = TranslateWindDirection(scene.WindDirection)
+                                        Label = "风向", Value = TranslateWindDirection((WindDirection)scene.WindDirection)
                                     },
                                     new() { Label = "温度", Value = $"{scene.Temperature:F1}°C" },
                                     new() { Label = "湿度", Value = $"{scene.Humidity:F0}%RH" },
@@ -154,12 +154,12 @@ namespace CounterDrone.Core.Services
                                     new()
                                     {
                                         Label = "类型",
-                                        Value = TranslateTarget(rTarget?.DroneType ?? default)
+                                        Value = TranslateTarget((DroneType)(rTarget?.DroneType ?? default))
                                     },
                                     new()
                                     {
                                         Label = "动力",
-                                        Value = TranslatePower(rTarget?.PowerType ?? default)
+                                        Value = TranslatePower((PowerType)(rTarget?.PowerType ?? default))
                                     },
                                     new() { Label = "数量", Value = $"{totalDrones} 架" },
                                     new()
@@ -205,7 +205,7 @@ namespace CounterDrone.Core.Services
             var fuRowIndex = 0;
             foreach (var entry in config.Units)
             {
-                if (entry.EquipmentRole != EquipmentRole.Platform) continue;
+                if (entry.EquipmentRole != (int)EquipmentRole.LaunchPlatform) continue;
                 fireUnitSpecs.TryGetValue(entry.LaunchPlatformSpecId, out var achSpec);
                 // A missing spec, or a null GunCount or ChannelsPerGun, counts as 1. So each
                 // platform row owns at least one "plat_N" id. Example: GunCount 2 × ChannelsPerGun
@@ -236,7 +236,7 @@ namespace CounterDrone.Core.Services
             // fuLaunchCounts. Both loops skip non-platform entries and expand Quantity the same
             // way.
             var fuIndex = 0;
-            foreach (var entry in config.Units.Where(e => e.EquipmentRole == EquipmentRole.Platform))
+            foreach (var entry in config.Units.Where(e => e.EquipmentRole == (int)EquipmentRole.LaunchPlatform))
             {
                 fireUnitSpecs.TryGetValue(entry.LaunchPlatformSpecId, out var fuSpec);
                 var gunChannels = (fuSpec?.GunCount ?? 1) * (fuSpec?.ChannelsPerGun ?? 1);
@@ -246,9 +246,9 @@ namespace CounterDrone.Core.Services
                     var launches = fuLaunchCounts.GetValueOrDefault(fuIndex, 0);
                     // A missing spec or PlatformType is shown as airborne. Any other platform type
                     // is shown as ground-based.
-                    var type = (fuSpec?.PlatformType ?? PlatformType.Airborne) == PlatformType.Airborne ? "空基" : "地基";
+                    var type = (PlatformType)(fuSpec?.PlatformType ?? (int)PlatformType.AirBased) == PlatformType.AirBased ? "空基" : "地基";
                     var pType = entry.AerosolType.HasValue
-                        ? TranslateAerosol(entry.AerosolType.Value)
+                        ? TranslateAerosol((AerosolType)entry.AerosolType.Value)
                         : "-";
                     fuRows.Add(new[]
                     {
@@ -270,7 +270,7 @@ namespace CounterDrone.Core.Services
             });
 
             // 探测单元
-            var sensorEntries = config.Units.Where(e => e.EquipmentRole == EquipmentRole.Sensor).ToList();
+            var sensorEntries = config.Units.Where(e => e.EquipmentRole == (int)EquipmentRole.Detection).ToList();
             // The sensor and control zone tables are added only when they have rows. The platform
             // table is always added, even if it is empty.
             if (sensorEntries.Count > 0)
@@ -447,7 +447,7 @@ namespace CounterDrone.Core.Services
         /// Each translator falls back to the enum name for values it does not list, so new enum
         /// members still render.
         /// </summary>
-        private static string TranslateAerosol(AerosolType t) => t switch
+        internal static string TranslateAerosol(AerosolType t) => t switch
         {
             AerosolType.InertGas => "惰性气体（吸入式灭火）",
             AerosolType.ActiveMaterial => "活性材料（爆燃式）",
@@ -455,41 +455,41 @@ namespace CounterDrone.Core.Services
             _ => t.ToString()
         };
 
-        private static string TranslateWeather(WeatherType w) => w switch
+        internal static string TranslateWeather(WeatherType w) => w switch
         {
             WeatherType.Sunny => "晴天", WeatherType.Overcast => "阴天", WeatherType.Fog => "雾天",
             WeatherType.Rain => "雨天", WeatherType.Night => "夜间", _ => w.ToString()
         };
 
-        private static string TranslateWindDirection(WindDirection d) => d switch
+        internal static string TranslateWindDirection(WindDirection d) => d switch
         {
             WindDirection.N => "北 (N)", WindDirection.NE => "东北 (NE)", WindDirection.E => "东 (E)",
             WindDirection.SE => "东南 (SE)", WindDirection.S => "南 (S)", WindDirection.SW => "西南 (SW)",
             WindDirection.W => "西 (W)", WindDirection.NW => "西北 (NW)", _ => d.ToString()
         };
 
-        private static string TranslateScene(SceneType s) => s switch
+        internal static string TranslateScene(SceneType s) => s switch
         {
             SceneType.Urban => "城市", SceneType.Plain => "平原", SceneType.Mountain => "山区",
             SceneType.Coast => "海岸", _ => s.ToString()
         };
 
-        private static string TranslateTrigger(TriggerMode t) => t switch
+        internal static string TranslateTrigger(TriggerMode t) => t switch
         {
             TriggerMode.Time => "时间触发", TriggerMode.Area => "区域触发", TriggerMode.Manual => "手动触发",
             _ => t.ToString()
         };
-        private static string TranslateTarget(DroneType t) => t switch
+        internal static string TranslateTarget(DroneType t) => t switch
         {
             DroneType.Rotor => "旋翼", DroneType.FixedWing => "固定翼", DroneType.HighSpeed => "高速目标",
             _ => t.ToString()
         };
-        private static string TranslatePower(PowerType p) => p switch
+        internal static string TranslatePower(PowerType p) => p switch
         {
             PowerType.Electric => "电推式", PowerType.Piston => "活塞式", PowerType.Jet => "喷吸气式",
             _ => p.ToString()
         };
-        private static string TranslateRelease(ReleaseMode r) => r switch
+        internal static string TranslateRelease(ReleaseMode r) => r switch
         {
             ReleaseMode.Single => "单次齐射", ReleaseMode.Continuous => "连续释放",
             ReleaseMode.Pulse => "脉冲释放", _ => r.ToString()

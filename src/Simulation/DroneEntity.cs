@@ -71,8 +71,8 @@ namespace CounterDrone.Core.Simulation
         {
             Id = id;
             WaveId = waveId;
-            DroneType = spec.DroneType;
-            PowerType = spec.PowerType;
+            DroneType = (DroneType)spec.DroneType;
+            PowerType = (PowerType)spec.PowerType;
             Wingspan = (float)spec.Wingspan;
             ModelId = string.IsNullOrEmpty(spec.ModelId) ? null : spec.ModelId;
 
@@ -95,17 +95,17 @@ namespace CounterDrone.Core.Simulation
                 // 横向轴
                 switch (lateralAxis)
                 {
-                    // Axis values other than 1 fall back to the default axis, so an out-of-range
-                    // setting never throws.
-                    case 0: offZ += lat; break;
+                    // Axes follow RoutePlan (0=X, 1=Y, 2=Z); out-of-range values fall back to Z
+                    // for the lateral axis and X for the longitudinal axis, so they never throw.
+                    case 0: offX += lat; break;
                     case 1: offY += lat; break;
                     default: offZ += lat; break;
                 }
                 // 纵向轴
                 switch (longitudinalAxis)
                 {
-                    case 0: offX += lon; break;
                     case 1: offY += lon; break;
+                    case 2: offZ += lon; break;
                     default: offX += lon; break;
                 }
             }
@@ -169,7 +169,7 @@ namespace CounterDrone.Core.Simulation
 
         public void Update(float deltaTime)
         {
-            if (Status != DroneStatus.InFlight) return;
+            if (Status != DroneStatus.Flying) return;
             if (Route.Count == 0) return;
             // A route of one point, or of points that all coincide, has no length to fly, so it
             // counts as arrived on the first update.
@@ -220,7 +220,7 @@ namespace CounterDrone.Core.Simulation
         public void ApplyDamage(float damage)
         {
             // Damage only counts in flight, and HP is floored at 0 so it never goes negative.
-            if (Status != DroneStatus.InFlight) return;
+            if (Status != DroneStatus.Flying) return;
             Hp -= damage;
             if (Hp <= 0f)
             {

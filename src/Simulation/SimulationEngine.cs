@@ -178,7 +178,7 @@ namespace CounterDrone.Core.Simulation
             {
                 // Only detection-role units are excluded, so every other unit with a matching
                 // launch spec adds one platform per instance, gun and channel.
-                if (unit.EquipmentRole == EquipmentRole.Detection) continue;
+                if (unit.EquipmentRole == (int)EquipmentRole.Detection) continue;
                 if (!_launchPlatformSpecs.TryGetValue(unit.LaunchPlatformSpecId, out var lpSpec)) continue;
 
                 for (int instance = 0; instance < unit.Quantity; instance++)
@@ -653,7 +653,7 @@ namespace CounterDrone.Core.Simulation
             Dictionary<string, LaunchPlatformSpec> specs)
         {
             var list = new List<FireUnit>();
-            var firedUnits = config.Units.Where(e => e.EquipmentRole == EquipmentRole.Fired);
+            var firedUnits = config.Units.Where(e => e.EquipmentRole == (int)EquipmentRole.LaunchPlatform);
             foreach (var unit in firedUnits)
             {
                 if (!specs.TryGetValue(unit.LaunchPlatformSpecId, out var lp)) continue;
