@@ -443,7 +443,7 @@ namespace CounterDrone.Core.Algorithms
             if (angles == null) return null;
             float hi = Math.Max(angles.Value.lowAngle, angles.Value.highAngle);
             float lo = Math.Min(angles.Value.lowAngle, angles.Value.highAngle);
-            return pref == TrajectoryPreference.Low ? hi : lo;
+            return pref == TrajectoryPreference.Low ? lo : hi;
         }
     }
 }
