@@ -27,7 +27,7 @@ namespace CounterDrone.Core.Reporting
 
             // Only the first registration is applied; later calls with another path or family are
             // silently ignored, although the file checks above still run.
-            if (GlobalFontSettings.FontResolver is null)
+            if (GlobalFontSettings.FontResolver is not CjkFontResolver)
                 GlobalFontSettings.FontResolver = new CjkFontResolver(fontPath, familyName);
         }
 
