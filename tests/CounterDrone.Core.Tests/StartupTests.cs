@@ -1,0 +1,51 @@
+using CounterDrone.Core.Models;
+
+namespace CounterDrone.Core.Tests;
+
+public class StartupTests
+{
+    [Fact]
+    public void OpenMainDb_SeedsSixDemoScenariosOnce_WithSceneDronesAndRoutes()
+    {
+        using var host = new TestHost();
+
+        var demos = host.Scenarios.SearchScenarios("Demo", "", "", 1, 100);
+        Assert.Equal(6, demos.TotalCount);
+        foreach (var s in demos.Items)
+        {
+            var detail = host.Scenarios.GetScenarioDetail(s.Id)!;
+            Assert.Equal(s.Id, detail.Scene.ScenarioId);
+            Assert.Single(detail.Drones);
+            Assert.True(detail.WaypointGroups["default"].Count >= 2);
+            Assert.Equal(5, detail.Info.CurrentStep);
+        }
+
+        using var again = new DatabaseManager(host.Paths).OpenMainDb();
+        Assert.Equal(6, again.Table<Scenario>().Count());
+    }
+
+    [Fact]
+    public void OpenMainDb_ReloadsDefaultsWhenTheirVersionChanges()
+    {
+        using var host = new TestHost();
+        var file = Path.Combine(host.Root, "defaults.json");
+        var json = File.ReadAllText(file).Replace("\"version\": \"1\"", "\"version\": \"2\"")
+            .Replace("活塞固定翼巡飞弹", "改名后的巡飞弹");
+        File.WriteAllText(file, json);
+
+        using var db = new DatabaseManager(host.Paths).OpenMainDb();
+
+        Assert.Equal("改名后的巡飞弹", db.Find<DroneSpec>("shahed").Name);
+        Assert.Equal(6, db.Table<Scenario>().Count());
+    }
+
+    [Fact]
+    public void OpenMainDb_RefusesToStartWithoutDefaults()
+    {
+        using var host = new TestHost();
+        File.Delete(Path.Combine(host.Root, "defaults.json"));
+        File.Delete(host.Paths.GetMainDbPath());
+
+        Assert.Throws<FileNotFoundException>(() => new DatabaseManager(host.Paths).OpenMainDb());
+    }
+}
