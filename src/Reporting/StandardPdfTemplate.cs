@@ -60,11 +60,11 @@ namespace CounterDrone.Core.Reporting
         }
 
         /// <summary>
-        /// Each call starts from the page state left by the previous call; the page counter is
-        /// never reset, so a second render continues the numbering.
+        /// Each call starts a new document, so page numbering starts again at 1.
         /// </summary>
         public byte[] Render(ReportData data)
         {
+            _pageNum = 0;
             var doc = new PdfDocument();
             doc.Info.Title = data.Title;
 
