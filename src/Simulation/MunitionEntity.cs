@@ -24,7 +24,8 @@ public class MunitionEntity
     public float ArrivalTime { get; }
 
     /// <summary>
-    /// platformType 与 disperseHeight 由计划决定：瞄准点已取在抛撒高度，空基与地基弹药沿同一弹道模型飞行。
+    /// 规划已把瞄准点取在抛撒高度，并按发射角与初速解出飞行时间，故空基与地基弹药沿同一抛物线弹道飞行；
+    /// platformType 与 disperseHeight 不改变弹道。
     /// </summary>
     public MunitionEntity(string id, PlatformType platformType, AerosolType aerosolType,
         float originX, float originY, float originZ,
