@@ -1,3 +1,4 @@
+using CounterDrone.Core.Algorithms;
 using CounterDrone.Core.Models;
 using CounterDrone.Core.Simulation;
 
@@ -99,5 +100,27 @@ public class SimulationTests
     {
         using var h = new TestHost();
         Assert.Throws<InvalidOperationException>(() => h.Engine().Initialize("no-such-id"));
+    }
+
+    [Fact]
+    public void PlatformsCoolDownAfterReleaseAndMunitionsLandOnTheirAimPoint()
+    {
+        var platform = new PlatformEntity("plat_1", new LaunchPlatformSpec { Cooldown = 1 }, new ScenarioUnit { AerosolType = 1 });
+        platform.Release();
+        Assert.False(platform.Ready);
+        platform.Update(0.6f);
+        Assert.False(platform.Ready);
+        platform.Update(0.6f);
+        Assert.True(platform.Ready);
+
+        float angle = Kinematics.CalculateLaunchAngle(1000, 150, 0);
+        float flight = Kinematics.ParabolicTimeOfFlight(1000, angle, 150);
+        var shell = new MunitionEntity("mun_1", PlatformType.GroundBased, AerosolType.InertGas, 0, 0, 0, 0, 0, 1000,
+            150, 0, 10, angle, flight);
+        shell.Update(flight / 2);
+        Assert.Equal(500f, shell.PosZ, 0);
+        Assert.False(shell.HasArrived);
+        shell.Update(flight);
+        Assert.Equal((true, 10 + flight, 1000f), (shell.HasArrived, shell.ArrivalTime, shell.PosZ));
     }
 }
