@@ -83,6 +83,9 @@ namespace CounterDrone.Core.Algorithms
             if (!_inPhase3 && _elapsed >= 30.0f)
                 _inPhase3 = true;
 
+            // Downwind distance is measured from the start of phase 3. With zero wind there is no
+            // downwind step: the cloud keeps its last radius until the dissipation check ends it.
+            float dx = windSpeed * (_elapsed - 30.0f);
             if (!_inPhase3)
             {
                 float k = (float)_ammo.TurbulentExpansionK;
@@ -97,13 +100,8 @@ namespace CounterDrone.Core.Algorithms
                     ? (float)_ammo.SourceStrength / volume
                     : 0f;
             }
-            else
+            else if (dx > 0f)
             {
-                // Downwind distance is measured from the start of phase 3. With zero wind, the
-                // method returns before moving the cloud or checking for dissipation.
-                float dx = windSpeed * (_elapsed - 30.0f);
-                if (dx <= 0f) return;
-
                 var cls = Kinematics.GetStabilityClass((WeatherType)_env.WeatherType, windSpeed);
                 float sigY = Kinematics.SigmaY(cls, dx);
                 float sigZ = Kinematics.SigmaZ(cls, dx);

@@ -101,6 +101,14 @@ public class PhysicsTests
         for (int i = 0; i < 400 && !puff.IsDissipated; i++) puff.Tick(0.1f, 5, WindDirection.N);
         Assert.True(puff.IsDissipated);
         Assert.Equal(40f, puff.Elapsed, 0);
+
+        // calm air: no downwind step, the cloud keeps its last radius and still ends at MaxDuration
+        var calm = new GaussianPuffDispersion();
+        calm.Initialize(ammo, scene, new Vector3(0, 500, 0), 0);
+        for (int i = 0; i < 1000 && !calm.IsDissipated; i++) calm.Tick(0.1f, 0, WindDirection.N);
+        Assert.True(calm.IsDissipated);
+        Assert.Equal(40f, calm.Elapsed, 0);
+        Assert.Equal(model.RadiusAt(30), calm.Radius, 0.5f);
     }
 
     [Fact]
