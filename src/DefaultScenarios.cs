@@ -10,13 +10,11 @@ public static class DefaultScenarios
 {
     public static void Seed(IScenarioService scenario, DefaultData d)
     {
-        // Only the first page of up to 100 matches for "Demo" is deleted; if more demo scenarios
-        // exist, the extra ones survive and the new set is added beside them.
-        var existingDemos = scenario.SearchScenarios("Demo", null, null, 1, 100);
-        // The search matches on "Demo", so any user scenario whose name contains it is deleted as
-        // well.
+        // Every earlier demo is deleted in one page; only names that start with "[Demo]" count as
+        // demos, so a user scenario that merely mentions it is kept.
+        var existingDemos = scenario.SearchScenarios("[Demo]", null, null, 1, int.MaxValue);
         if (existingDemos.TotalCount > 0)
-            foreach (var s in existingDemos.Items)
+            foreach (var s in existingDemos.Items.Where(s => s.Name.StartsWith("[Demo]")))
                 scenario.DeleteScenario(s.Id);
 
         // Each seeder creates a new scenario, so calling Seed again replaces the set only because
@@ -97,7 +95,10 @@ public static class DefaultScenarios
             [new Waypoint { PosX = 6600, PosY = 500, PosZ = 0, Speed = 200 },
              new Waypoint { PosX = 0, PosY = 500, PosZ = 0, Speed = 200 }]);
         s.SaveDeployment(sc.Id, [d.FireUnits.First(f => f.Id == "ground-light").ToScenarioUnit(AerosolType.InertGas, 1, 0, 0, 50)]);
-        s.AddDetection(sc.Id, d.Sensors.First(sn => sn.Id == "radar-sr").ToScenarioUnit(0, 0, 50));
+        // Detection equipment may be absent from an older defaults file; the demo then has no
+        // sensor.
+        if (d.Sensors.FirstOrDefault(sn => sn.Id == "radar-sr") is { } sensor)
+            s.AddDetection(sc.Id, sensor.ToScenarioUnit(0, 0, 50));
         s.SaveCloudDispersal(sc.Id, new CloudDispersal { AerosolType = (int)AerosolType.InertGas, DisperseHeight = 500d });
         s.UpdateStep(sc.Id, 5);
     }
@@ -112,7 +113,8 @@ public static class DefaultScenarios
             [new Waypoint { PosX = 18000, PosY = 500, PosZ = 0, Speed = 200 },
              new Waypoint { PosX = 0, PosY = 500, PosZ = 0, Speed = 200 }]);
         s.SaveDeployment(sc.Id, [d.FireUnits.First(f => f.Id == "ground-standard").ToScenarioUnit(AerosolType.ActiveMaterial, 1, 0, 0, 50)]);
-        s.AddDetection(sc.Id, d.Sensors.First(sn => sn.Id == "radar-mr").ToScenarioUnit(0, 0, 50));
+        if (d.Sensors.FirstOrDefault(sn => sn.Id == "radar-mr") is { } sensor)
+            s.AddDetection(sc.Id, sensor.ToScenarioUnit(0, 0, 50));
         s.SaveCloudDispersal(sc.Id, new CloudDispersal { AerosolType = (int)AerosolType.ActiveMaterial, DisperseHeight = 500d });
         s.UpdateStep(sc.Id, 5);
     }
@@ -131,7 +133,8 @@ public static class DefaultScenarios
         // The numeric arguments of ToScenarioUnit appear to give the count and then the X, Y, Z
         // position. This unit is placed at (5000, 1000, 0), the same position as the sensor below.
         s.SaveDeployment(sc.Id, [d.FireUnits.First(f => f.Id == "air-standard").ToScenarioUnit(AerosolType.InertGas, 3, 5000, 1000, 0)]);
-        s.AddDetection(sc.Id, d.Sensors.First(sn => sn.Id == "eo-station").ToScenarioUnit(5000, 1000, 0));
+        if (d.Sensors.FirstOrDefault(sn => sn.Id == "eo-station") is { } sensor)
+            s.AddDetection(sc.Id, sensor.ToScenarioUnit(5000, 1000, 0));
         s.SaveCloudDispersal(sc.Id, new CloudDispersal { AerosolType = (int)AerosolType.InertGas, DisperseHeight = 500d });
         s.UpdateStep(sc.Id, 5);
     }
@@ -158,7 +161,8 @@ public static class DefaultScenarios
             d.FireUnits.First(f => f.Id == "air-standard").ToScenarioUnit(AerosolType.InertGas, 1, 5300, 1000, 0),
             d.FireUnits.First(f => f.Id == "air-standard").ToScenarioUnit(AerosolType.InertGas, 1, 5600, 1000, 0),
         ]);
-        s.AddDetection(sc.Id, d.Sensors.First(sn => sn.Id == "eo-station").ToScenarioUnit(5000, 1000, 0));
+        if (d.Sensors.FirstOrDefault(sn => sn.Id == "eo-station") is { } sensor)
+            s.AddDetection(sc.Id, sensor.ToScenarioUnit(5000, 1000, 0));
         s.SaveCloudDispersal(sc.Id, new CloudDispersal { AerosolType = (int)AerosolType.InertGas, DisperseHeight = 500d });
         s.UpdateStep(sc.Id, 5);
     }

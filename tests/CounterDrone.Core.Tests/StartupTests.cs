@@ -40,6 +40,36 @@ public class StartupTests
     }
 
     [Fact]
+    public void OpenMainDb_ReseedReplacesEveryDemoAndKeepsUserScenarios()
+    {
+        using var host = new TestHost();
+        for (int i = 0; i < 100; i++) host.Scenarios.CreateScenario($"[Demo] 旧副本 {i}", "");
+        var user = host.Scenarios.CreateScenario("Demo 用户想定", "");
+        host.Db.Execute("UPDATE Meta SET Value = ? WHERE Key = ?", "4", "scenariosVersion");
+
+        using var db = new DatabaseManager(host.Paths).OpenMainDb();
+
+        Assert.NotNull(db.Find<Scenario>(user.Id));
+        Assert.Equal(6, db.Table<Scenario>().Count(s => s.Name.StartsWith("[Demo]")));
+    }
+
+    [Fact]
+    public void OpenMainDb_SeedsTheDemosFromDefaultsWithoutDetectionEquipment()
+    {
+        using var host = new TestHost();
+        var file = Path.Combine(host.Root, "defaults.json");
+        var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file))!.AsObject();
+        json.Remove("detectionEquipment");
+        File.WriteAllText(file, json.ToJsonString());
+        File.Delete(host.Paths.GetMainDbPath());
+
+        using var db = new DatabaseManager(host.Paths).OpenMainDb();
+
+        Assert.Equal(6, db.Table<Scenario>().Count());
+        Assert.Equal(0, db.Table<ScenarioUnit>().Count(u => u.EquipmentRole == (int)EquipmentRole.Detection));
+    }
+
+    [Fact]
     public void OpenMainDb_RefusesToStartWithoutDefaults()
     {
         using var host = new TestHost();
