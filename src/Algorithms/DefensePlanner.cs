@@ -151,7 +151,10 @@ public class DefensePlanner : IDefensePlanner
                 // This is the number of rounds already placed in this lane, so the round index s
                 // continues across units.
                 var roundOffset = rn - unitRoundsToAssign[yLane];
-                var unitOffset = fireUnits.IndexOf(candidate.Unit);
+                // Platforms are numbered unit by unit, so this unit's first platform comes after
+                // the channels of every unit before it.
+                var unitOffset = fireUnits.TakeWhile(u => u != candidate.Unit).Sum(u => u.TotalChannels);
+                var fired = 0;
 
                 for (var ch = 0; ch < alloc; ch++)
                 {
@@ -171,16 +174,20 @@ public class DefensePlanner : IDefensePlanner
                         // fixed intervals after the lane's base time.
                         evt.FireTime = unitBaseFireTime[yl] + s * sequentialInterval;
                         // Each channel gets a platform index that does not collide with other
-                        // units: unit position * TotalChannels + channel.
-                        evt.PlatformIndex = unitOffset * candidate.Unit.TotalChannels + ch;
+                        // units: the channels of the units before it + channel.
+                        evt.PlatformIndex = unitOffset + ch;
                     }
                     candidateAllEvents.AddRange(events);
+                    fired++;
                 }
 
-                pendingAssignments.Add((candidate.Unit, alloc, candidateAllEvents));
-                remainingMunitions[candidate.Unit.Id] -= alloc;
-                unitRoundsToAssign[yLane] -= alloc;
-                assigned += alloc;
+                // Only rounds that got fire events are counted and deducted; the lane's remaining
+                // rounds go to the next candidate.
+                if (fired == 0) continue;
+                pendingAssignments.Add((candidate.Unit, fired, candidateAllEvents));
+                remainingMunitions[candidate.Unit.Id] -= fired;
+                unitRoundsToAssign[yLane] -= fired;
+                assigned += fired;
             }
 
             // Pending assignments are committed only when at least one round was allocated.

@@ -5,23 +5,25 @@ namespace CounterDrone.Core.Tests;
 
 public class PlannerTests
 {
-    /// <summary>The piston demo's threat, one ground unit at the origin and a radar of the given range.</summary>
-    private static PlannerResult PlanPistonDemo(TestHost h, float radarRange, bool withUnit = true, bool withThreat = true)
+    /// <summary>The piston demo's threat, ground units at the origin (one of four channels unless given) and a radar of the given range.</summary>
+    private static PlannerResult PlanPistonDemo(TestHost h, float radarRange, bool withUnit = true, bool withThreat = true, List<FireUnit>? units = null)
     {
         var detail = h.Scenarios.GetScenarioDetail(h.DemoId("活塞拦截"))!;
-        var unit = new FireUnit
-        {
-            Id = "fu0", Type = PlatformType.GroundBased, Position = new Vector3(0, 0, 50), GunCount = 1,
-            ChannelsPerGun = 4, TotalMunitions = 4, AmmoTypes = [AerosolType.InertGas], MuzzleVelocity = 200,
-        };
+        units ??= [GroundUnit("fu0", 4, 4)];
         var wave = new DroneWave
         {
             WaveId = "default", Profile = h.Db.Find<DroneSpec>("shahed"), Quantity = 1,
             Route = detail.Routes[0], Waypoints = detail.WaypointGroups["default"],
         };
         var radar = new DetectionSource { Position = new Vector3(0, 0, 50), RadarRange = radarRange, Accuracy = 30 };
-        return h.Planner().Plan(withUnit ? [unit] : [], withThreat ? [wave] : [], detail.Scene, [radar]);
+        return h.Planner().Plan(withUnit ? units : [], withThreat ? [wave] : [], detail.Scene, [radar]);
     }
+
+    private static FireUnit GroundUnit(string id, int channels, int munitions) => new()
+    {
+        Id = id, Type = PlatformType.GroundBased, Position = new Vector3(0, 0, 50), GunCount = 1,
+        ChannelsPerGun = channels, TotalMunitions = munitions, AmmoTypes = [AerosolType.InertGas], MuzzleVelocity = 200,
+    };
 
     [Fact]
     public void Plan_GivesAScheduleAndACriticalPlan()
@@ -36,6 +38,20 @@ public class PlannerTests
         Assert.NotEmpty(result.Critical.MergedSchedule);
         Assert.True(result.Critical.MergedSchedule.Count <= result.Best.MergedSchedule.Count);
         Assert.StartsWith("分配 1 个威胁", result.Best.Summary);
+    }
+
+    [Fact]
+    public void Plan_NumbersPlatformsAcrossUnitsAndCountsOnlyRoundsWithFireEvents()
+    {
+        using var h = new TestHost();
+
+        // The engine numbers platforms unit by unit: 0-3 for the four-channel unit, 4-5 for the other.
+        var both = PlanPistonDemo(h, 6000, units: [GroundUnit("fu0", 4, 1), GroundUnit("fu1", 2, 2)]).Best;
+        Assert.Equal([0, 4], both.MergedSchedule.Select(e => e.PlatformIndex));
+
+        // Detected this early, the lane's first round has no fire solution; only the second one counts.
+        var partial = PlanPistonDemo(h, 6200, units: [GroundUnit("fu0", 4, 1), GroundUnit("fu1", 2, 2)]).Best;
+        Assert.Equal(partial.MergedSchedule.Count, partial.Assignments.Sum(a => a.RoundsFired));
     }
 
     [Fact]
