@@ -20,7 +20,7 @@ public class DefaultLaneDivider : ILaneDivider
         if (wave.Route.FormationMode != (int)FormationMode.Formation)
         {
             // 非编队飞行 → 独立车道
-            return (1, 0);
+            return (wave.Quantity, (float)wave.Route.LateralSpacing);
         }
 
         // With no grid counts given, all drones are assumed to be in one lateral row.

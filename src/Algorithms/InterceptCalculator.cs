@@ -12,7 +12,7 @@ namespace CounterDrone.Core.Algorithms
     {
         /// <summary>
         /// 水平投放模式拦截计算——平台沿威胁路线方向巡航，投放弹下落 releaseAlt - targetAlt 进入拦截高度
-        /// interceptArc = platformX ± cruiseSpeed * fallTime
+        /// interceptArc = platformArc + cruiseSpeed * fallTime
         /// timeToIntercept = (interceptArc - detectArc) / vd - reactionTime
         /// </summary>
         public static (float arc, float tMG, float score) ComputeHorizontal(
@@ -33,23 +33,22 @@ namespace CounterDrone.Core.Algorithms
             // vertical speed. Example: a 100 m drop gives about 4.5 s.
             float fallTime = MathF.Sqrt(2f * fallDist / 9.81f);
 
-            float plannedX = platformPos.X;
-            // The cruise direction is taken from whether the route ends at a larger or smaller X
-            // than it starts.
-            float dir = route[route.Count - 1].PosX > route[0].PosX ? 1f : -1f;
-            float interceptX = plannedX + dir * cruiseSpeed * fallTime;
+            // The platform's place on the route is the arc nearest to it; cruising along the route,
+            // it carries the munition on by the cruise distance of the fall.
+            float plannedArc = RouteGeometry.ArcLengthNearestTo(route, platformPos.X, platformPos.Z);
+            float interceptArc = plannedArc + cruiseSpeed * fallTime;
 
             float totalLength = RouteGeometry.TotalLength(route);
-            if (interceptX < detectArc || interceptX > totalLength)
+            if (interceptArc < detectArc || interceptArc > totalLength)
                 return (0f, 0f, 0f);
 
-            float travelDist = (interceptX - detectArc) / vd;
+            float travelDist = (interceptArc - detectArc) / vd;
             float effectiveArrival = reactionTime + fallTime;
             // The drone has to arrive no sooner than the reaction time plus the fall time.
             if (travelDist < effectiveArrival)
                 return (0f, 0f, 0f);
 
-            return (interceptX, travelDist - reactionTime, 0f);
+            return (interceptArc, travelDist - reactionTime, 0f);
         }
 
         /// <summary>

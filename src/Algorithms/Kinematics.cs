@@ -158,7 +158,7 @@ namespace CounterDrone.Core.Algorithms
             if (fallDist <= 0) return 0f;
             // The positive root of ½gt² − vy·t = h. Example: h = 100 and vy = 0 gives about 4.52
             // s. A positive vy (going up) makes the fall longer.
-            float t = (MathF.Sqrt(carrierVelY * carrierVelY + 2f * g * fallDist) - carrierVelY) / g;
+            float t = (carrierVelY + MathF.Sqrt(carrierVelY * carrierVelY + 2f * g * fallDist)) / g;
             return t;
         }
 
@@ -273,8 +273,8 @@ namespace CounterDrone.Core.Algorithms
                 StabilityClass.B => 0.12f * x,
                 StabilityClass.C => 0.08f * x / MathF.Sqrt(1 + 0.0002f * x),
                 StabilityClass.D => 0.06f * x / MathF.Sqrt(1 + 0.0015f * x),
-                StabilityClass.E => 0.03f * x / MathF.Sqrt(1 + 0.0003f * x),
-                StabilityClass.F => 0.016f * x / MathF.Sqrt(1 + 0.0003f * x),
+                StabilityClass.E => 0.03f * x / (1 + 0.0003f * x),
+                StabilityClass.F => 0.016f * x / (1 + 0.0003f * x),
                 _ => 0.06f * x / MathF.Sqrt(1 + 0.0015f * x),
             };
         }

@@ -25,6 +25,8 @@ public class PhysicsTests
         Assert.Null(ParabolicMotion.SolveAngles(5000, 0, 150));
         Assert.Throws<ArgumentException>(() => Kinematics.CalculateLaunchAngle(5000, 150, 0));
         Assert.Equal(4.515f, Kinematics.AirDropFallTime(100, 0), 3);
+        float climbing = Kinematics.AirDropFallTime(100, 0, 10);
+        Assert.Equal(0f, Kinematics.AirDropPosition(0, 100, 0, 0, 10, 0, climbing).altitude, 2);
     }
 
     [Fact]
@@ -77,6 +79,13 @@ public class PhysicsTests
         float reach = MathF.Sqrt(x * x + MathF.Pow(y - 50 + 0.5f * 9.81f * shellTime * shellTime, 2));
         Assert.Equal(200 * shellTime, reach, 0);
         Assert.Equal((0f, 0f, 0f), InterceptCalculator.Compute(route, 6600, 200, 32, new Vector3(0, 50, 0), 200));
+
+        // Air drop from 1000 m to 500 m (about 10.1 s) while cruising at 50 m/s along the route,
+        // from the route's arc 4500 beside the platform.
+        var (dropArc, dropTime, _) = InterceptCalculator.ComputeHorizontal(
+            [P(9500, 500, 0), P(0, 500, 0)], 1000, 200, 5, new Vector3(5000, 1000, 0), 50, 1000, 500);
+        Assert.Equal(4500f + 50f * MathF.Sqrt(1000f / 9.81f), dropArc, 1);
+        Assert.Equal((dropArc - 1000) / (200 / 3.6f) - 5, dropTime, 2);
     }
 
     [Fact]

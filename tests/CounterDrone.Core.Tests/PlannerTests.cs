@@ -38,6 +38,9 @@ public class PlannerTests
         Assert.NotEmpty(result.Critical.MergedSchedule);
         Assert.True(result.Critical.MergedSchedule.Count <= result.Best.MergedSchedule.Count);
         Assert.StartsWith("分配 1 个威胁", result.Best.Summary);
+
+        var swarm = new DroneWave { Quantity = 3, Route = new RoutePlan { FormationMode = (int)FormationMode.Swarm, LateralSpacing = 50 } };
+        Assert.Equal((3, 50f), new DefaultLaneDivider().Divide(swarm, 10));
     }
 
     [Fact]
