@@ -25,9 +25,18 @@ public class DatabaseManager
         // Order matters: tables must exist before seeding, and reference data is loaded before
         // scenarios because scenario seeding reads from the same main database.
         var db = new SQLiteConnection(_paths.GetMainDbPath(), storeDateTimeAsTicks: true);
-        CreateMainTables(db);
-        SeedDefaultData(db);
-        SeedDefaultScenarios(db);
+        try
+        {
+            CreateMainTables(db);
+            SeedDefaultData(db);
+            SeedDefaultScenarios(db);
+        }
+        catch
+        {
+            // A failed start releases the file before the error goes on to the host.
+            db.Dispose();
+            throw;
+        }
         return db;
     }
 

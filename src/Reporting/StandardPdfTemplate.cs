@@ -140,9 +140,9 @@ namespace CounterDrone.Core.Reporting
         /// </summary>
         private void EnsureSpace(double neededPt)
         {
-            // When the request is larger than a whole page, a new page is still started and the
-            // content overflows its bottom.
-            if (_y + neededPt > _bottomMargin)
+            // A page that is still empty is kept, so a request larger than a whole page starts no
+            // blank page; the content then overflows its bottom.
+            if (_y + neededPt > _bottomMargin && _y > MarginPt)
             {
                 // The footer is drawn before switching pages, because the graphics object is
                 // replaced afterwards.

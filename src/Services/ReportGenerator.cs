@@ -372,8 +372,6 @@ namespace CounterDrone.Core.Services
             var firstDestroy = destroyTimes.DefaultIfEmpty(0f).FirstOrDefault();
 
             var tlAnalysisRows = new List<string[]>();
-            // The launch-to-cloud row is added even with no cloud event. firstCloud is then 0, so
-            // the flight time comes out negative.
             if (firstLaunch > 0)
             {
                 tlAnalysisRows.Add(new[] { "首发发射", $"{firstLaunch:F1}s", "-" });
@@ -381,7 +379,9 @@ namespace CounterDrone.Core.Services
                 // lastLaunch equals firstLaunch.
                 if (launchTimes.Count > 1)
                     tlAnalysisRows.Add(new[] { "末发发射", $"{lastLaunch:F1}s", $"{lastLaunch - firstLaunch:F1}s（弹群展开）" });
-                tlAnalysisRows.Add(new[] { "发射 → 云团生成", $"{firstLaunch:F1}s → {firstCloud:F1}s", $"{firstCloud - firstLaunch:F1}s（弹药飞行）" });
+                // The launch-to-cloud row needs a cloud event; without one there is no flight time.
+                if (firstCloud > 0)
+                    tlAnalysisRows.Add(new[] { "发射 → 云团生成", $"{firstLaunch:F1}s → {firstCloud:F1}s", $"{firstCloud - firstLaunch:F1}s（弹药飞行）" });
             }
             // This row relies on firstCloud. If a kill happens without any cloud event, the
             // interval is measured from 0.
@@ -410,7 +410,7 @@ namespace CounterDrone.Core.Services
                         $"- 弹药发射 {launchTimes.Count} 发，云团生成 {cloudTimes.Count} 朵，击毁 {destroyTimes.Count} 架",
                     }.Concat(
                         firstLaunch > 0 && lastLaunch > 0
-                        ? new[] { $"- 发射窗口 {lastLaunch - firstLaunch:F1}s，弹药飞行 {firstCloud - firstLaunch:F1}s" }
+                        ? new[] { $"- 发射窗口 {lastLaunch - firstLaunch:F1}s，弹药飞行 {(firstCloud > 0 ? $"{firstCloud - firstLaunch:F1}s" : "-")}" }
                         : Enumerable.Empty<string>()
                     ).ToList())
                 }
