@@ -95,23 +95,22 @@ public class DefensePlanner : IDefensePlanner
             var ammo = _ammoCatalog.First(a => a.AerosolType == (int)neededAmmo);
             var turbulentRadius = ComputeEffectiveRadius(ammo, env).TurbulentRadius;
 
-            var rn = CalcRoundsNeeded(threat, ammo, env, false, turbulentRadius);
-            var (yLanesN, formationWidth) = _laneDivider.Divide(threat, turbulentRadius);
-            // Lanes are spread over (lanes - 1) * width. For example, 3 lanes of width 10 span 20;
+            var roundsNeeded = CalcRoundsNeeded(threat, ammo, env, false, turbulentRadius);
+            var (laneCount, laneSpacing) = _laneDivider.Divide(threat, turbulentRadius);
+            // Lanes are spread over (lanes - 1) * spacing. For example, 3 lanes 10 apart span 20;
             // a single lane has no spread.
-            var maxZShift = yLanesN > 1 ? (yLanesN - 1) * formationWidth : 0f;
-            var totalRounds = rn * yLanesN;
+            var laneSpan = laneCount > 1 ? (laneCount - 1) * laneSpacing : 0f;
+            var totalRounds = roundsNeeded * laneCount;
             // This is the along-track spacing between consecutive clouds so that they overlap by
             // CloudOverlapRatio. For example, radius 5 and ratio 0.2 give 2 * 5 * 0.8 = 8.
             var overlapOffsetStep = 2f * turbulentRadius * (1f - _config.CloudOverlapRatio);
 
-            var unitAllocatedRounds = new int[yLanesN];
-            var unitRoundsToAssign = new int[yLanesN];
-            var unitBaseFireTime = new float[yLanesN];
-            var unitInitialized = new bool[yLanesN];
-            for (var y = 0; y < yLanesN; y++) unitRoundsToAssign[y] = rn;
+            var laneRoundsToAssign = new int[laneCount];
+            var laneBaseFireTime = new float[laneCount];
+            var laneInitialized = new bool[laneCount];
+            for (var y = 0; y < laneCount; y++) laneRoundsToAssign[y] = roundsNeeded;
 
-            var yLane = 0;
+            var lane = 0;
             var assigned = 0;
             var pendingAssignments = new List<(FireUnit unit, int roundsFired, List<FireEvent> events)>();
 
@@ -123,34 +122,33 @@ public class DefensePlanner : IDefensePlanner
                 var unitRemaining = remainingMunitions.GetValueOrDefault(candidate.Unit.Id, 0);
                 if (unitRemaining <= 0) continue;
 
-                while (yLane < yLanesN && unitRoundsToAssign[yLane] <= 0) yLane++;
-                if (yLane >= yLanesN) break;
+                while (lane < laneCount && laneRoundsToAssign[lane] <= 0) lane++;
+                if (lane >= laneCount) break;
 
                 // A unit gets at most its channel count, its remaining munitions, and what the
                 // current lane still needs.
-                var alloc = Math.Min(Math.Min(candidate.Unit.TotalChannels, unitRemaining), unitRoundsToAssign[yLane]);
+                var alloc = Math.Min(Math.Min(candidate.Unit.TotalChannels, unitRemaining), laneRoundsToAssign[lane]);
                 if (alloc <= 0) continue;
 
-                var yl = yLane;
                 // The first usable unit in a lane fixes that lane's base fire time, computed at
                 // zero offset. All rounds in the lane are then timed from this base.
-                if (!unitInitialized[yl])
+                if (!laneInitialized[lane])
                 {
-                    var (baseEvents, baseReason) = TryGenerateFireEvents(threat, candidate.Unit, candidate.AmmoType, ammo, env, 0f, yl, yLanesN, maxZShift);
+                    var (baseEvents, baseReason) = TryGenerateFireEvents(threat, candidate.Unit, candidate.AmmoType, ammo, env, 0f, lane, laneCount, laneSpan);
                     if (baseEvents.Count == 0)
                     {
                         if (plan.RejectReason == null) plan.RejectReason = baseReason;
                         continue;
                     }
-                    unitBaseFireTime[yl] = baseEvents[0].FireTime;
-                    unitInitialized[yl] = true;
+                    laneBaseFireTime[lane] = baseEvents[0].FireTime;
+                    laneInitialized[lane] = true;
                 }
 
                 var sequentialInterval = Kinematics.CloudCoverInterval(turbulentRadius * 2f, GetDroneSpeedKph(threat), candidate.Unit.ChannelInterval);
                 var candidateAllEvents = new List<FireEvent>();
                 // This is the number of rounds already placed in this lane, so the round index s
                 // continues across units.
-                var roundOffset = rn - unitRoundsToAssign[yLane];
+                var roundOffset = roundsNeeded - laneRoundsToAssign[lane];
                 // Platforms are numbered unit by unit, so this unit's first platform comes after
                 // the channels of every unit before it.
                 var unitOffset = fireUnits.TakeWhile(u => u != candidate.Unit).Sum(u => u.TotalChannels);
@@ -159,10 +157,10 @@ public class DefensePlanner : IDefensePlanner
                 for (var ch = 0; ch < alloc; ch++)
                 {
                     var s = roundOffset + ch;
-                    // The offsets are centred on the lane's middle round. For example, with rn =
-                    // 3, s = 0, 1, 2 gives -1, 0 and +1 times the overlap step.
-                    var zShift = (s - (rn - 1) / 2.0f) * overlapOffsetStep;
-                    var (events, reason) = TryGenerateFireEvents(threat, candidate.Unit, candidate.AmmoType, ammo, env, zShift, yl, yLanesN, maxZShift);
+                    // The offsets are centred on the lane's middle round. For example, with
+                    // roundsNeeded = 3, s = 0, 1, 2 gives -1, 0 and +1 times the overlap step.
+                    var arcOffset = (s - (roundsNeeded - 1) / 2.0f) * overlapOffsetStep;
+                    var (events, reason) = TryGenerateFireEvents(threat, candidate.Unit, candidate.AmmoType, ammo, env, arcOffset, lane, laneCount, laneSpan);
                     if (events.Count == 0)
                     {
                         if (plan.RejectReason == null) plan.RejectReason = reason;
@@ -172,7 +170,7 @@ public class DefensePlanner : IDefensePlanner
                     {
                         // The computed fire time is replaced so that rounds in a lane fire at
                         // fixed intervals after the lane's base time.
-                        evt.FireTime = unitBaseFireTime[yl] + s * sequentialInterval;
+                        evt.FireTime = laneBaseFireTime[lane] + s * sequentialInterval;
                         // Each channel gets a platform index that does not collide with other
                         // units: the channels of the units before it + channel.
                         evt.PlatformIndex = unitOffset + ch;
@@ -186,7 +184,7 @@ public class DefensePlanner : IDefensePlanner
                 if (fired == 0) continue;
                 pendingAssignments.Add((candidate.Unit, fired, candidateAllEvents));
                 remainingMunitions[candidate.Unit.Id] -= fired;
-                unitRoundsToAssign[yLane] -= fired;
+                laneRoundsToAssign[lane] -= fired;
                 assigned += fired;
             }
 
@@ -327,7 +325,7 @@ public class DefensePlanner : IDefensePlanner
         if (unit.MuzzleVelocity <= 0f) return null;
         var velocitySq = unit.MuzzleVelocity * unit.MuzzleVelocity;
         // This is the flat-ground maximum range v²/g. For example, 100 m/s gives about 1019 m.
-        var maxRange = velocitySq / 9.81f;
+        var maxRange = velocitySq / ParabolicMotion.G;
         if (distToMid > maxRange) return null;
 
         var minTravelActual = distToMid / unit.MuzzleVelocity;
@@ -380,7 +378,7 @@ public class DefensePlanner : IDefensePlanner
 
     private (List<FireEvent> events, string? reason) TryGenerateFireEvents(
         DroneWave threat, FireUnit unit, AerosolType ammoType, AmmunitionSpec ammo, CombatScene env,
-        float targetOffset, int yLane, int yLanes, float formationWidth)
+        float targetOffset, int lane, int laneCount, float formationWidth)
     {
         var events = new List<FireEvent>();
         var waypoints = threat.Waypoints;
@@ -416,16 +414,16 @@ public class DefensePlanner : IDefensePlanner
             return (events, $"探测边界在拦截点之后（{threat.DetectArc:F0}m≥{arc:F0}m）");
 
         var travelTime = RouteGeometry.TravelTimeTo(waypoints, triggerDist, speed);
-        // l is the time from detection to the aim point minus expansion time. A shell must land
-        // within it, so it must be positive.
-        var l = travelTime - strictTime;
-        if (l <= 0)
+        // deliveryWindow is the time from detection to the aim point minus expansion time. A shell
+        // must land within it, so it must be positive.
+        var deliveryWindow = travelTime - strictTime;
+        if (deliveryWindow <= 0)
             return (events, $"膨胀{strictTime:F1}s≥到达{travelTime:F1}s");
 
         // With no route set, the lateral shift goes to Z (axis 2).
         var lateralAxis = threat.Route?.LateralAxis ?? 2;
-        var offset = yLanes > 1 ? formationWidth / (yLanes - 1) : 0f;
-        var lateralShift = yLane * offset;
+        var offset = laneCount > 1 ? formationWidth / (laneCount - 1) : 0f;
+        var lateralShift = lane * offset;
 
         var (bx, by, bz) = RouteGeometry.PositionAt(waypoints, arc);
 
@@ -454,7 +452,7 @@ public class DefensePlanner : IDefensePlanner
         if (angles == null)
             return (events, $"目标超出弹道射程: dist={dist:F0}m");
 
-        float? lowAngle = null, lowT = null, lowTimeError = null;
+        float? bestAngle = null, bestFlightTime = null, bestSlack = null;
         foreach (var trial in new[] { angles.Value.Item1, angles.Value.Item2 })
         {
             var shell = new ParabolicMotion(muzzle, trial, 0, 0);
@@ -465,26 +463,26 @@ public class DefensePlanner : IDefensePlanner
                 // m are discarded.
                 if (Math.Abs(muzzle * (float)Math.Cos(trial) * t - dist) > 0.5f) continue;
 
-                // Only solutions that land before l are kept. The smallest slack wins and becomes
-                // the delay before firing.
-                var timeDiff = l - t;
+                // Only solutions that land within deliveryWindow are kept. The smallest slack wins
+                // and becomes the delay before firing.
+                var timeDiff = deliveryWindow - t;
                 if (timeDiff <= 0) continue;
 
-                if (lowTimeError == null || timeDiff < lowTimeError.Value)
+                if (bestSlack == null || timeDiff < bestSlack.Value)
                 {
-                    lowAngle = trial;
-                    lowT = t;
-                    lowTimeError = timeDiff;
+                    bestAngle = trial;
+                    bestFlightTime = t;
+                    bestSlack = timeDiff;
                 }
             }
         }
 
-        if (lowAngle == null)
+        if (bestAngle == null)
             return (events, $"所有弹道解均不可行: dist={dist:F0}m");
 
-        var launchAngle = lowAngle.Value;
-        var flightDuration = lowT!.Value;
-        var fireTime = lowTimeError!.Value;
+        var launchAngle = bestAngle.Value;
+        var flightDuration = bestFlightTime!.Value;
+        var fireTime = bestSlack!.Value;
         events.Add(new FireEvent
         {
             FireTime = fireTime, PlatformIndex = 0,
