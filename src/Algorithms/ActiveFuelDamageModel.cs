@@ -41,9 +41,8 @@ public class ActiveFuelDamageModel : IDamageModel
         if (aerosolType != AerosolType.ActiveFuel) return float.MaxValue;
 
         float speedMul = droneType == DroneType.HighSpeed ? 1.5f : 1.0f;
-        float baseRate = ExpFactor;
         float k = BaseRate * speedMul;
-        return (float)Math.Log(1f + baseRate / k) / baseRate;
+        return (float)Math.Log(1f + ExpFactor / k) / ExpFactor;
     }
 
     public DamageStage GetDamageStage(float accumulatedDamage)

@@ -15,7 +15,7 @@ namespace CounterDrone.Core.Algorithms
         /// interceptArc = platformArc + cruiseSpeed * fallTime
         /// timeToIntercept = (interceptArc - detectArc) / vd - reactionTime
         /// </summary>
-        public static (float arc, float tMG, float score) ComputeHorizontal(
+        public static (float arc, float timeToIntercept, float score) ComputeHorizontal(
             IReadOnlyList<Waypoint> route, float detectArc,
             float droneSpeedKmh, float reactionTime,
             Vector3 platformPos, float cruiseSpeed,
@@ -31,7 +31,7 @@ namespace CounterDrone.Core.Algorithms
 
             // Time for the munition to fall from release to target altitude with no initial
             // vertical speed. Example: a 100 m drop gives about 4.5 s.
-            float fallTime = MathF.Sqrt(2f * fallDist / 9.81f);
+            float fallTime = MathF.Sqrt(2f * fallDist / ParabolicMotion.G);
 
             // The platform's place on the route is the arc nearest to it; cruising along the route,
             // it carries the munition on by the cruise distance of the fall.
@@ -42,19 +42,19 @@ namespace CounterDrone.Core.Algorithms
             if (interceptArc < detectArc || interceptArc > totalLength)
                 return (0f, 0f, 0f);
 
-            float travelDist = (interceptArc - detectArc) / vd;
+            float travelTime = (interceptArc - detectArc) / vd;
             float effectiveArrival = reactionTime + fallTime;
             // The drone has to arrive no sooner than the reaction time plus the fall time.
-            if (travelDist < effectiveArrival)
+            if (travelTime < effectiveArrival)
                 return (0f, 0f, 0f);
 
-            return (interceptArc, travelDist - reactionTime, 0f);
+            return (interceptArc, travelTime - reactionTime, 0f);
         }
 
         /// <summary>
         /// 计算最优拦截弧长和射击时间
         /// </summary>
-        public static (float arc, float tMG, float score) Compute(
+        public static (float arc, float timeToIntercept, float score) Compute(
             IReadOnlyList<Waypoint> route,
             float detectArc,
             float droneSpeedKmh,
@@ -71,10 +71,8 @@ namespace CounterDrone.Core.Algorithms
 
             float vd = droneSpeedKmh / 3.6f;
             float vs2 = muzzleVelocity * muzzleVelocity;
-            float g = 9.81f;
+            float g = ParabolicMotion.G;
             float uy = fireUnitPos.Y;
-
-            var localRoute = route;
 
             // F(s) is the horizontal distance squared plus the vertical offset squared, minus
             // (v·t)². It is ≤ 0 when a shot fired now could reach arc s at the moment the drone
@@ -84,7 +82,7 @@ namespace CounterDrone.Core.Algorithms
                 float persistTime = (s - detectArc) / vd - reactionTime;
                 if (persistTime <= 0f)
                     return float.MaxValue;
-                var p = RouteGeometry.PositionAt(localRoute, s);
+                var p = RouteGeometry.PositionAt(route, s);
                 float px = p.x, py = p.y, pz = p.z;
 
                 float dx = px - fireUnitPos.X;
@@ -142,7 +140,7 @@ namespace CounterDrone.Core.Algorithms
                 if (MathF.Abs(fMid) < 0.001f || (right - left) < 0.001f)
                 {
                     float pt = (mid - detectArc) / vd - reactionTime;
-                    return (mid, pt, BallisticOver(fireUnitPos, mid, pt, muzzleVelocity, localRoute));
+                    return (mid, pt, BallisticOver(fireUnitPos, mid, pt, muzzleVelocity, route));
                 }
                 if ((fLeft <= 0 && fMid >= 0) || (fLeft >= 0 && fMid <= 0))
                 {
@@ -158,7 +156,7 @@ namespace CounterDrone.Core.Algorithms
 
             float midArc = (left + right) / 2f;
             float midPt = (midArc - detectArc) / vd - reactionTime;
-            return (midArc, midPt, BallisticOver(fireUnitPos, midArc, midPt, muzzleVelocity, localRoute));
+            return (midArc, midPt, BallisticOver(fireUnitPos, midArc, midPt, muzzleVelocity, route));
         }
 
         /// <summary>
@@ -177,10 +175,10 @@ namespace CounterDrone.Core.Algorithms
 
             // The vertical and horizontal speed components the shot needs to meet the point at
             // time ts. Atan2 turns them into an elevation angle in radians.
-            float elevRad = (py - unit.Y + 0.5f * 9.81f * ts * ts) / (vs * ts);
-            float azimRad = hDist / (vs * ts);
+            float vertical = (py - unit.Y + 0.5f * ParabolicMotion.G * ts * ts) / (vs * ts);
+            float horizontal = hDist / (vs * ts);
 
-            return MathF.Atan2(elevRad, azimRad);
+            return MathF.Atan2(vertical, horizontal);
         }
     }
 }

@@ -93,12 +93,12 @@ namespace CounterDrone.Core.Algorithms
         }
 
         /// <summary>抛物线最高点高度和时间</summary>
-        public static (float maxRange, float time) ParabolicApex(float muzzleVelocity, float launchAngle)
+        public static (float maxHeight, float time) ParabolicApex(float muzzleVelocity, float launchAngle)
         {
             if (muzzleVelocity <= 0) throw new ArgumentException($"muzzleVelocity 必须 > 0，实际: {muzzleVelocity}", nameof(muzzleVelocity));
             if (launchAngle <= -MathF.PI / 2f || launchAngle >= MathF.PI / 2f)
                 throw new ArgumentException($"launchAngle 必须在 (-π/2, π/2) 内，实际: {launchAngle}", nameof(launchAngle));
-            const float g = 9.81f;
+            const float g = ParabolicMotion.G;
             float sinAngle = MathF.Sin(launchAngle);
             // A shot level or pointing down has no apex above the launch point, so (0, 0) is
             // returned.
@@ -119,7 +119,7 @@ namespace CounterDrone.Core.Algorithms
         {
             float cosPitch = MathF.Cos(launchAngle);
             float sinPitch = MathF.Sin(launchAngle);
-            const float g = 9.81f;
+            const float g = ParabolicMotion.G;
             float horizontalDist = muzzleVelocity * cosPitch * time;
             // The azimuth is measured from +Z (north) toward +X (east), the same as WindToVector.
             float posX = startX + horizontalDist * MathF.Sin(azimuth);
@@ -141,7 +141,7 @@ namespace CounterDrone.Core.Algorithms
             float carrierVelX, float carrierVelY, float carrierVelZ,
             float time)
         {
-            const float g = 9.81f;
+            const float g = ParabolicMotion.G;
             float posX = startX + carrierVelX * time;
             float posY = startY + carrierVelY * time - 0.5f * g * time * time;
             float posZ = startZ + carrierVelZ * time;
@@ -153,7 +153,7 @@ namespace CounterDrone.Core.Algorithms
         /// </summary>
         public static float AirDropFallTime(float releaseAlt, float targetAlt, float carrierVelY = 0f)
         {
-            const float g = 9.81f;
+            const float g = ParabolicMotion.G;
             float fallDist = releaseAlt - targetAlt;
             if (fallDist <= 0) return 0f;
             // The positive root of ½gt² − vy·t = h. Example: h = 100 and vy = 0 gives about 4.52
@@ -192,7 +192,7 @@ namespace CounterDrone.Core.Algorithms
             if (targetSpeedMps <= 0.1f) return minInterval;
             // The interval is the time the drone takes to cross one cloud diameter. Example: 20 m
             // at 72 km/h gives 1 s.
-            return System.Math.Max(minInterval, cloudDiameter / targetSpeedMps);
+            return Math.Max(minInterval, cloudDiameter / targetSpeedMps);
         }
 
         #endregion
@@ -295,7 +295,7 @@ namespace CounterDrone.Core.Algorithms
 
         /// <summary>射线法判断点是否在凸/凹多边形内部（2D XZ 平面）</summary>
         public static bool PointInPolygon(float px, float pz,
-            System.ReadOnlySpan<(float x, float z)> vertices)
+            ReadOnlySpan<(float x, float z)> vertices)
         {
             if (vertices.Length < 3) return false;
             bool inside = false;
@@ -409,24 +409,24 @@ namespace CounterDrone.Core.Algorithms
         /// 给定射程和弹道高度偏差，求发射角 — 使用二次公式求解。
         /// heightDiff = yTarget - y0，range = 水平距离。
         /// </summary>
-        /// <returns>两个可行发射角（弧度），(低角度, 高角度)</returns>
-        public static (float lowAngle, float highAngle)? SolveAngles(float range, float heightDiff, float v0)
+        /// <returns>两个可行发射角（弧度），(高角度, 低角度)</returns>
+        public static (float highAngle, float lowAngle)? SolveAngles(float range, float heightDiff, float v0)
         {
             if (range <= 0f || v0 <= 0f) return null;
             float v0Sq = v0 * v0;
 
             // From y = x·tanθ − g·x²(1+tan²θ)/(2v²), this is a quadratic in tanθ. A negative
             // discriminant means the range is out of reach at this speed.
-            float cosMinus = G * range * range / (2f * v0Sq);
-            if (cosMinus == 0f) return null;
-            float negRange = -range;
-            float b = heightDiff + cosMinus;
-            float disc = negRange * negRange - 4f * cosMinus * b;
+            float a = G * range * range / (2f * v0Sq);
+            if (a == 0f) return null;
+            float b = -range;
+            float c = heightDiff + a;
+            float disc = b * b - 4f * a * c;
             if (disc < 0f) return null;
 
             float sqrtDisc = MathF.Sqrt(disc);
-            float tanA1 = (-negRange + sqrtDisc) / (2f * cosMinus);
-            float tanA2 = (-negRange - sqrtDisc) / (2f * cosMinus);
+            float tanA1 = (-b + sqrtDisc) / (2f * a);
+            float tanA2 = (-b - sqrtDisc) / (2f * a);
 
             // 反正切保证 cos > 0，角度范围 (-π/2, π/2)
             float angle1 = MathF.Atan(tanA1);
