@@ -23,7 +23,7 @@ namespace CounterDrone.Core.Reporting
                       _tableCellFont, _textFont, _footerFont;
 
         // A4 尺寸 & 边距
-        private static readonly double MarginPt = MmToPt(20);
+        private static readonly double MarginPt = MmToPt(MarginMm);
         /// <summary>
         /// Twenty millimetres is about 56.7 points.
         /// </summary>
@@ -303,7 +303,7 @@ namespace CounterDrone.Core.Reporting
         {
             double x = MarginPt;
             // 根据内容自动计算列宽比例
-            double[] colPercents = CalculateColumnWidths(headers, rows, _contentWidth);
+            double[] colWidths = CalculateColumnWidths(headers, rows, _contentWidth);
             double rowH = 22;
 
             // 表头行
@@ -313,8 +313,8 @@ namespace CounterDrone.Core.Reporting
             // Assumes there is one width per header; the column count comes only from the headers.
             for (int i = 0; i < headers.Length; i++)
             {
-                _gfx.DrawCellText(headers[i], _tableHeaderFont, cx + 4, _y, colPercents[i], rowH);
-                cx += colPercents[i];
+                _gfx.DrawCellText(headers[i], _tableHeaderFont, cx + 4, _y, colWidths[i], rowH);
+                cx += colWidths[i];
             }
             _gfx.DrawRectangle(new XPen(BorderColor), x, _y, _contentWidth, rowH);
             cx = x;
@@ -322,7 +322,7 @@ namespace CounterDrone.Core.Reporting
             // draws the edges.
             for (int i = 0; i < headers.Length - 1; i++)
             {
-                cx += colPercents[i];
+                cx += colWidths[i];
                 _gfx.DrawLine(new XPen(BorderColor), cx, _y, cx, _y + rowH);
             }
             _y += rowH;
@@ -339,7 +339,7 @@ namespace CounterDrone.Core.Reporting
                 {
                     // A row with more cells than headers has no width for the extra cells and
                     // fails here.
-                    cellLines[i] = WrapText(row[i], colPercents[i] - 8, _tableCellFont);
+                    cellLines[i] = WrapText(row[i], colWidths[i] - 8, _tableCellFont);
                     maxLines = Math.Max(maxLines, cellLines[i].Count);
                 }
                 double lineH = _tableCellFont.GetHeight();
@@ -353,23 +353,23 @@ namespace CounterDrone.Core.Reporting
                     var lines = cellLines[i];
                     if (lines.Count == 1)
                     {
-                        _gfx.DrawCellText(lines[0], _tableCellFont, cx + 4, _y, colPercents[i], rowH);
+                        _gfx.DrawCellText(lines[0], _tableCellFont, cx + 4, _y, colWidths[i], rowH);
                     }
                     else
                     {
                         double textBlockH = lines.Count * lineH;
                         double topSpace = (rowH - textBlockH) / 2;
                         for (int j = 0; j < lines.Count; j++)
-                            _gfx.DrawCellText(lines[j], _tableCellFont, cx + 4, _y + topSpace + j * lineH, colPercents[i], lineH, centerVertical: false);
+                            _gfx.DrawCellText(lines[j], _tableCellFont, cx + 4, _y + topSpace + j * lineH, colWidths[i], lineH, centerVertical: false);
                     }
-                    cx += colPercents[i];
+                    cx += colWidths[i];
                 }
 
                 _gfx.DrawRectangle(new XPen(BorderColor), x, _y, _contentWidth, rowH);
                 cx = x;
                 for (int i = 0; i < headers.Length - 1; i++)
                 {
-                    cx += colPercents[i];
+                    cx += colWidths[i];
                     _gfx.DrawLine(new XPen(BorderColor), cx, _y, cx, _y + rowH);
                 }
                 _y += rowH;

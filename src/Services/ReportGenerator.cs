@@ -28,9 +28,9 @@ namespace CounterDrone.Core.Services
             // destroyed 3 with total 5 gives Partial.
             var result = DetermineInterceptResult(destroyed, reached + intruded, totalDrones);
 
-            // With no drone entry, the lookup key is "", and rTarget is expected to stay null.
+            // With no drone entry, the lookup key is "", and threatSpec is expected to stay null.
             // Every threat field below then falls back to enum default or 0.
-            droneSpecs.TryGetValue(drone?.DroneSpecId ?? "", out var rTarget);
+            droneSpecs.TryGetValue(drone?.DroneSpecId ?? "", out var threatSpec);
 
             var cloudItems = new List<MetaItem>
             {
@@ -154,28 +154,28 @@ namespace CounterDrone.Core.Services
                                     new()
                                     {
                                         Label = "类型",
-                                        Value = TranslateTarget((DroneType)(rTarget?.DroneType ?? default))
+                                        Value = TranslateTarget((DroneType)(threatSpec?.DroneType ?? default))
                                     },
                                     new()
                                     {
                                         Label = "动力",
-                                        Value = TranslatePower((PowerType)(rTarget?.PowerType ?? default))
+                                        Value = TranslatePower((PowerType)(threatSpec?.PowerType ?? default))
                                     },
                                     new() { Label = "数量", Value = $"{totalDrones} 架" },
                                     new()
                                     {
                                         Label = "翼展",
-                                        Value = $"{rTarget?.Wingspan ?? 0:F1} m"
+                                        Value = $"{threatSpec?.Wingspan ?? 0:F1} m"
                                     },
                                     new()
                                     {
                                         Label = "速度",
-                                        Value = $"{rTarget?.TypicalSpeed ?? 0:F0} km/h"
+                                        Value = $"{threatSpec?.TypicalSpeed ?? 0:F0} km/h"
                                     },
                                     new()
                                     {
                                         Label = "高度",
-                                        Value = $"{rTarget?.TypicalAltitude ?? 0:F0} m"
+                                        Value = $"{threatSpec?.TypicalAltitude ?? 0:F0} m"
                                     },
                                 },
                             }
@@ -206,18 +206,18 @@ namespace CounterDrone.Core.Services
             foreach (var entry in config.Units)
             {
                 if (entry.EquipmentRole != (int)EquipmentRole.LaunchPlatform) continue;
-                fireUnitSpecs.TryGetValue(entry.LaunchPlatformSpecId, out var achSpec);
+                fireUnitSpecs.TryGetValue(entry.LaunchPlatformSpecId, out var platformSpec);
                 // A missing spec, or a null GunCount or ChannelsPerGun, counts as 1. So each
                 // platform row owns at least one "plat_N" id. Example: GunCount 2 × ChannelsPerGun
                 // 3 gives six ids mapped to one row.
-                var guns = (achSpec?.GunCount ?? 1) * (achSpec?.ChannelsPerGun ?? 1);
+                var gunChannels = (platformSpec?.GunCount ?? 1) * (platformSpec?.ChannelsPerGun ?? 1);
                 for (var q = 0; q < entry.Quantity; q++)
                 {
                     fuRowIndex++;
                     // Example: a platform entry with Quantity 2 and 4 channels maps plat_1..plat_4
                     // to row 1 and plat_5..plat_8 to row 2. fuCounter keeps rising across entries,
                     // while fuRowIndex steps once per unit.
-                    for (var g = 0; g < guns; g++) eventFireUnitNum[$"plat_{fuCounter++}"] = fuRowIndex;
+                    for (var g = 0; g < gunChannels; g++) eventFireUnitNum[$"plat_{fuCounter++}"] = fuRowIndex;
                 }
             }
 
