@@ -1,5 +1,3 @@
-using CounterDrone.Core.Models;
-
 namespace CounterDrone.Core.Models;
 
 /// <summary>

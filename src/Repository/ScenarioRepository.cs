@@ -2,7 +2,6 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ConstrainedExecution;
 using CounterDrone.Core.Models;
 using CounterDrone.Core.Data;
 
@@ -15,11 +14,11 @@ namespace CounterDrone.Core.Repository
     public class ScenarioRepository : BaseRepository<Scenario>
     {
         public ScenarioRepository(SQLiteConnection db) : base(db) { }
-       public Scenario GetByScenarioNumber(string ScenarioNumber)
+        public Scenario GetByScenarioNumber(string scenarioNumber)
         {
             // Returns null when no scenario has this number; if several share it, whichever the
             // query yields first is returned.
-            return Db.Table<Scenario>().FirstOrDefault(t => t.ScenarioNumber == ScenarioNumber);
+            return Db.Table<Scenario>().FirstOrDefault(t => t.ScenarioNumber == scenarioNumber);
         }
 
         /// <summary>分页查询场景</summary>
