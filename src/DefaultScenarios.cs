@@ -31,7 +31,7 @@ public static class DefaultScenarios
     /// First throws if the route id is missing from the default data, which stops seeding partway
     /// through with some demos already created.
     /// </summary>
-    static List<Waypoint> R(string routeId, double speed, DefaultData d)
+    static List<Waypoint> RouteWaypoints(string routeId, double speed, DefaultData d)
         => d.Routes.First(r => r.Id == routeId).ToWaypoints(speed);
 
     static void SeedNoDefense(IScenarioService s, DefaultData d)
@@ -45,7 +45,7 @@ public static class DefaultScenarios
             d.Drones.First(p => p.Id == "shahed").ToScenarioDrone("default"));
         s.SaveRoute(sc.Id, "default",
             d.Formations.First(f => f.Id == "single").ToRoutePlan(),
-            R("3km-h400", 600d, d));
+            RouteWaypoints("3km-h400", 600d, d));
         // An empty dispersal and an empty deployment are saved so that this no-defense demo has no
         // interceptors and the drone reaches its target.
         s.SaveCloudDispersal(sc.Id, new CloudDispersal());
@@ -64,7 +64,7 @@ public static class DefaultScenarios
             d.Drones.First(p => p.Id == "electric-scout").ToScenarioDrone("default"));
         s.SaveRoute(sc.Id, "default",
             d.Formations.First(f => f.Id == "single").ToRoutePlan(),
-            R("3km-h300", 300d, d));
+            RouteWaypoints("3km-h300", 300d, d));
         s.SaveCloudDispersal(sc.Id, new CloudDispersal());
         s.SaveDeployment(sc.Id, []);
         s.SaveControlZones(sc.Id, [
@@ -130,8 +130,8 @@ public static class DefaultScenarios
             d.Formations.First(f => f.Id == "single").ToRoutePlan(),
             [new Waypoint { PosX = 9500, PosY = 500, PosZ = 0, Speed = 200 },
              new Waypoint { PosX = 0, PosY = 500, PosZ = 0, Speed = 200 }]);
-        // The numeric arguments of ToScenarioUnit appear to give the count and then the X, Y, Z
-        // position. This unit is placed at (5000, 1000, 0), the same position as the sensor below.
+        // ToScenarioUnit takes the count and then the X, Y, Z position: this unit stands at
+        // (5000, 1000, 0), the same position as the sensor below.
         s.SaveDeployment(sc.Id, [d.FireUnits.First(f => f.Id == "air-standard").ToScenarioUnit(AerosolType.InertGas, 3, 5000, 1000, 0)]);
         if (d.Sensors.FirstOrDefault(sn => sn.Id == "eo-station") is { } sensor)
             s.AddDetection(sc.Id, sensor.ToScenarioUnit(5000, 1000, 0));

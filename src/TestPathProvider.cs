@@ -49,10 +49,8 @@ public class TestPathProvider : IPathProvider
 
     public static string? FindProjectDataDirectory()
     {
-        string? searchDir;
-        searchDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-        if (searchDir == null) return null;
-        string? dir = searchDir;
+        string? dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        if (dir == null) return null;
         // The search climbs at most 10 directory levels above the assembly. This reaches the
         // project's data folder from nested build output without scanning the whole drive.
         for (int i = 0; i < 10; i++)

@@ -61,7 +61,7 @@ namespace CounterDrone.Core.Simulation
             string waveId,
             DroneSpec spec,
             List<Waypoint> route,
-            int formationIndex,
+            int lateralIndex,
             float lateralSpacing,
             int longitudinalIndex,
             float longitudinalSpacing,
@@ -88,7 +88,7 @@ namespace CounterDrone.Core.Simulation
             float offX = 0f, offY = 0f, offZ = 0f;
             if (mode == FormationMode.Formation)
             {
-                float lat = formationIndex * lateralSpacing;
+                float lat = lateralIndex * lateralSpacing;
                 // The value is negative so that higher longitudinal indices trail behind the lead
                 // drone.
                 float lon = -longitudinalIndex * longitudinalSpacing; // 后机偏移
@@ -114,7 +114,7 @@ namespace CounterDrone.Core.Simulation
                 // The seed depends only on the two indices, so the same drone always gets the same
                 // swarm offset across runs. Each offset lies within ±1.5 × lateralSpacing on X and
                 // Z.
-                var rng = new Random((formationIndex + longitudinalIndex * 100) * 137);
+                var rng = new Random((lateralIndex + longitudinalIndex * 100) * 137);
                 offZ = (float)(rng.NextDouble() - 0.5) * lateralSpacing * 3;
                 offX = (float)(rng.NextDouble() - 0.5) * lateralSpacing * 3;
             }

@@ -208,13 +208,11 @@ namespace CounterDrone.Core.Simulation
             // Initialize detection entities
             _detectionEntities.Clear();
             var allSources = BuildDetectionSources(config, _sensorSpecs);
+            int sensorIndex = 0;
+            foreach (var source in allSources)
             {
-                int sensorIndex = 0;
-                foreach (var source in allSources)
-                {
-                    _detectionEntities.Add(new DetectionEntity(
-                        $"det_{++sensorIndex}", source, source.ModelId));
-                }
+                _detectionEntities.Add(new DetectionEntity(
+                    $"det_{++sensorIndex}", source, source.ModelId));
             }
 
             _munitions.Clear();
@@ -416,7 +414,7 @@ namespace CounterDrone.Core.Simulation
                         Type = SimEventType.DroneReachedTarget,
                         OccurredAt = SimulationTime,
                         SourceId = _flyingDrones[i].Id,
-                        Description = $"到达攻击目标"
+                        Description = "到达攻击目标"
                     });
                 }
             }
@@ -476,10 +474,9 @@ namespace CounterDrone.Core.Simulation
             // 6. Check cloud-drone collisions (frame-by-frame segment sweep)
             var (wx, wy, wz) = Kinematics.WindToVector(
                 (WindDirection)_scene.WindDirection, (float)_scene.WindSpeed);
-            float frameDt = dt;
-            float wdx = wx * frameDt;
-            float wdy = wy * frameDt;
-            float wdz = wz * frameDt;
+            float wdx = wx * dt;
+            float wdy = wy * dt;
+            float wdz = wz * dt;
 
             float minDensity = (float)_ammoSpec.EffectiveConcentration;
             for (int i = 0; i < _flyingDrones.Count; i++)
