@@ -34,19 +34,19 @@ public class DroneWave
         // 首末航点的中点
         var first = Waypoints[0];
         var last = Waypoints[^1];
-        float cpx = ((float)first.PosX + (float)last.PosX) / 2f;
-        float cpz = ((float)first.PosZ + (float)last.PosZ) / 2f;
+        float midX = ((float)first.PosX + (float)last.PosX) / 2f;
+        float midZ = ((float)first.PosZ + (float)last.PosZ) / 2f;
 
         // 弧长参数化: 航线弯曲时直线投影严重高估.
-        float distToTP = RouteGeometry.ArcLengthNearestTo(Waypoints, cpx, cpz) - DetectArc;
+        float distToMid = RouteGeometry.ArcLengthNearestTo(Waypoints, midX, midZ) - DetectArc;
         // A drone already inside detection range has an arrival time of 0.
-        if (distToTP <= 0) return 0;
+        if (distToMid <= 0) return 0;
 
         float speed = (float)Waypoints[0].Speed;
         if (speed <= 0)
             throw new InvalidOperationException($"威胁 {WaveId}: 航路点速度必须 > 0");
         // Speed is in km/h, so dividing by 3.6 gives m/s. For example, 1000 m at 36 km/h takes 100
         // s. Only the first waypoint's speed is used.
-        return distToTP / (speed / 3.6f);
+        return distToMid / (speed / 3.6f);
     }
 }
